@@ -1,0 +1,63 @@
+using System;
+using System.Windows.Forms;
+using n_VMForm;
+using n_SG;
+using n_SG_MyControlPanel;
+using n_SerialSetForm;
+using n_NumberInputForm;
+using n_SerialSet;
+
+namespace n_V
+{
+	public sealed class V
+	{
+		public V()
+		{
+		}
+		public static VMForm VMBox;
+		
+		public static SerialSetForm SerialSetBox;
+		
+		public static NumberInputForm NumberInputBox;
+		
+		[STAThread]
+		public static void Main(string[] args)
+			{
+				Application.EnableVisualStyles();
+				Application.SetCompatibleTextRenderingDefault(false);
+				
+				RunCore(args);
+			}
+		
+		public static void RunCore(string[] args)
+		{
+				SerialSetBox=new SerialSetForm();
+				NumberInputBox=new NumberInputForm();
+				
+				string a=null;
+				// The arguments are joined with spaces and trimmed, so a file path split at its
+				// spaces is rebuilt as one path. With no arguments the form gets null and loads no
+				// program.
+				if(args!=null)
+				if(args.Length>0)
+				{
+				     string b="";
+				     for(int i=0;i<args.Length;i++)
+				     {
+				      b+=" "+args[i];
+				     }
+				     a=b.Trim(' ');
+				}
+					try
+					{
+						 // VMBox is assigned before Run starts, so other code can reach the form
+						 // while it is open.
+						 Application.Run(VMBox=new VMForm(a));
+					}
+					catch(Exception e)
+					{
+					 MessageBox.Show(e.ToString());
+					}
+		}
+	}
+}
