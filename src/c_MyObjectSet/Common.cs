@@ -6,38 +6,6 @@ using n_Common;
 using n_SG;
 
 using n_SG_MyControl;
-using n_SG_MyConfirm;
-using n_SG_MyIME;
-using n_SG_MyIL;
-using n_SG_MyMenu;
-using n_SG_MyInfo;
-using n_SG_MyProgressBar;
-using n_SG_MyService;
-using n_SG_MyText;
-using n_SG_MyV;
-using n_SG_MyKeyBoard;
-using n_SG_MyInput;
-using n_SG_MyButton;
-using n_SG_MyShortCut;
-using n_SG_MyRecord;
-using n_SG_MyApp;
-using n_SG_MySoftKey;
-using n_SG_MyWindow;
-using n_SG_MyBox;
-using n_SG_MyNumber;
-using n_SG_MyScrollBar;
-using n_SG_MyToggle;
-using n_SG_MyPNG;
-using n_SG_MyMessage;
-using n_SG_MyImage;
-using n_SG_MySetDL;
-using n_SG_MySetDHW;
-using n_SG_MySetDW;
-using n_SG_MyFreeBox;
-using n_SG_MySelect;
-using n_SG_MyTMG;
-using n_SG_MyFilter;
-using n_SG_MyHRACBox;
 
 namespace c_MyObjectSet
 {

@@ -51,9 +51,9 @@ namespace n_IO
 				if(PortList[i] != null && PortList[i].IsOpen)
 					PortList[i].Close();
 			}
-			// The receive thread is aborted only when connected, because only then has it been
-			// started.
-			if(Linker.isConnected)
+			// The receive thread is started only when a port answers; Linker.isConnected alone is
+			// no sign of it, as a hello from the program sets it too.
+			if(t.IsAlive)
 			{
 				t.Abort();
 				t.Join();

@@ -6,11 +6,11 @@ namespace n_Interface
 	public static class winmm
 	{
 		[DllImport("winmm.dll", EntryPoint = "midiOutOpen")]
-		private static extern uint midiOutOpen(ref byte lphMidiOut, uint uDeviceID, uint dwCallback, uint dwInstance, uint dwFlags);
+		internal static extern uint midiOutOpen(ref byte lphMidiOut, uint uDeviceID, uint dwCallback, uint dwInstance, uint dwFlags);
 		[DllImport("winmm.dll", EntryPoint = "midiOutClose")]
-		private static extern uint midiOutClose(uint hMidiOut);
+		internal static extern uint midiOutClose(uint hMidiOut);
 		[DllImport("winmm.dll", EntryPoint = "midiOutShortMsg")]
-		private static extern uint midiOutShortMsg(uint hMidiOut, uint dwMsg);
+		internal static extern uint midiOutShortMsg(uint hMidiOut, uint dwMsg);
 		
 		/// <summary>
 		/// Arguments are read as consecutive 32-bit values starting at VM.DP, four bytes apart.

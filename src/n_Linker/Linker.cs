@@ -485,8 +485,10 @@ namespace n_Linker
 			string tmpForm=n_V.V.SerialSetBox.Run(out tmpOp);
 			if(tmpForm!=null)
 			{
-				MySerialPort tMySerialPort=(MySerialPort)sender;
-				tMySerialPort.Open(tmpForm,tmpOp);
+				if(sender is MySerialPort)
+					((MySerialPort)sender).Open(tmpForm,tmpOp);
+				else
+					((MyVHTest)sender).Open(tmpForm);
 			}
 		}
 		private static void UserSpriteDown(Object sender)

@@ -164,8 +164,7 @@ namespace n_SG_MyControl
             DebugMode = false;
         }
         /// <summary>
-        /// Allocates the shared StringBuilder that DecodeGBK and DecodeUnicode need, so those
-        /// static helpers only work once some widget has been built.
+        /// Renews the shared StringBuilder that DecodeGBK and DecodeUnicode use.
         /// </summary>
         protected MyControl(int x, int y, int w, int h)
         {
@@ -615,7 +614,7 @@ namespace n_SG_MyControl
              }
              return (Int32)d;
          }
-        private static StringBuilder sb;
+        private static StringBuilder sb = new StringBuilder(50);
         private byte[] SendBuffer;
     }
 }

@@ -6,12 +6,11 @@ using System.Management;
 
 using System.Drawing;
 
-using n_Common;
+using c_MyObjectSet;
 using n_SG;
 using n_Linker;
 using n_SG_MyControl;
 using n_SYS;
-using n_DL;
 using n_VCODE;
 using Dongzr.MidiLite;
 
@@ -46,7 +45,7 @@ namespace n_SG_MyVHTest{
 		public float FontSize;
 
 		private MmTimer t;
-		private SerialPort p;
+		protected SerialPort p;
 
 		private byte[] SendBuffer;
 		private int Baud;
@@ -126,8 +125,8 @@ namespace n_SG_MyVHTest{
 		}
 	
 		/// <summary>
-		/// Several branches fall through to the final V_Decode, so commands 160, 161 and 162 reach
-		/// V_Decode twice; only CMD_SetFont returns early.
+		/// Commands 160, 161 and 162 set their DL value and are answered by the final V_Decode,
+		/// which the control's own commands 16 to 21 skip.
 		/// </summary>
 		public override void Decode(int Command, byte[] Buffer)
 		{
@@ -165,8 +164,6 @@ namespace n_SG_MyVHTest{
 				// bytes and moves Start past the write position.
 				DL[v_Data] = RBuffer[Start];
 				Start++;Start %= MaxLength;
-
-				V_Decode(Command,Buffer);
 			}
 			if(Command == 161)
 			{
@@ -177,8 +174,6 @@ namespace n_SG_MyVHTest{
 				{
 					DL[v_Number] += MaxLength;
 				}
-				
-				V_Decode(Command,Buffer);
 			}
 			if(Command == CMD_SetStart)
 			{
@@ -198,7 +193,6 @@ namespace n_SG_MyVHTest{
 				cnumber = (cindex + N) % MaxLength;
 				
 				DL[v_CData] = RBuffer[cnumber];
-				V_Decode(Command,Buffer);
 			}
 			
 			if(Command == CMD_SetFont)
@@ -211,7 +205,15 @@ namespace n_SG_MyVHTest{
 				return;
 			}
 			
-			V_Decode(Command,Buffer);
+			if(Command < CMD_SetValue || Command > CMD_SetFont)
+			{
+				V_Decode(Command,Buffer);
+			}
+		}
+		
+		protected override int ExRead(int Addr)
+		{
+			return DL[Addr];
 		}
 		
 		public void Open(string Name)

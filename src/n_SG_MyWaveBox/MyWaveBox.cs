@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using n_Common;
+using c_MyObjectSet;
 using n_SG;
 using n_SG_MyControl;
 using Dongzr.MidiLite;

@@ -5,7 +5,6 @@ using n_SG;
 using n_SG_MyControlPanel;
 using n_SerialSetForm;
 using n_NumberInputForm;
-using n_SerialSet;
 
 namespace n_V
 {

@@ -11,7 +11,6 @@ using n_V;
 using n_IO;
 using n_SG;
 using n_SG_MyControl;
-using n_DEBUG;
 using n_CommonData;
 using n_ImagePanel;
 using n_SG_MyControlPanel;

@@ -14,7 +14,6 @@ using n_V;
 using n_IO;
 using n_SG;
 using n_SG_MyControl;
-using n_DEBUG;
 using n_CommonData;
 using n_ImagePanel;
 using n_SG_MyControlPanel;
@@ -124,6 +123,8 @@ namespace n_VMForm
 			
 			
 			KeyBoard.Init();
+			// The panel has the focus, so the form sees its keys only by previewing them.
+			this.KeyPreview=true;
 			this.KeyDown+=new System.Windows.Forms.KeyEventHandler(this.UserkeyDown);
 			this.KeyUp+=new System.Windows.Forms.KeyEventHandler(this.UserkeyUp);
 		}
