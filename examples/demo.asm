@@ -1,5 +1,5 @@
 ; A control pad with a button and a number box: each press of the button adds one to the
-; number box. Assemble: python3 /work/shared/tools/vmasm.py examples/demo.asm examples/demo.bin
+; number box. Assemble: python3 ../shared/tools/vmasm.py examples/demo.asm examples/demo.bin
 ;
 ; Data in BASE (the assembler has no names for data, so the addresses are written out):
 ;   0x100  pos    bytes of the current packet seen so far

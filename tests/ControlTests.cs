@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using n_M;
+using n_SG_MySprite;
 using n_V;
 using Xunit;
 
@@ -228,6 +229,22 @@ namespace VMForm.Tests
 		}
 
 		[Fact]
+		public void SpritesMoveByTheirSpeedUntilTheyHitASprite()
+		{
+			Make(10, 40, 20, 140, 20, 20, 11, 40, 100, 145, 20, 20, 12, 40, 200, 140, 20, 20, 13, 40, 205, 60, 20, 20);
+			Run();
+			W(10, 84, 100);
+			W(12, 85, 100);
+			App.WaitFor(() => ((MySprite)M.MyControlList[10]).XSpeed == 0 && ((MySprite)M.MyControlList[12]).YSpeed == 0);
+			// 10 goes right into 11, and 12 up into 13; each stops where it touched.
+			string sent = BitConverter.ToString(App.Sent.ToArray());
+			Assert.Contains(BitConverter.ToString(Ev(10, 64, 10, 1, 11, 1)), sent);
+			Assert.Contains(BitConverter.ToString(Ev(12, 8, 12, 1, 13, 1)), sent);
+			Assert.InRange(R(10, 1), 79, 81);
+			Assert.InRange(R(12, 2), 119, 121);
+		}
+
+		[Fact]
 		public void ClockReadsTheComputersTime()
 		{
 			Make(24, 24, 10, 10, 100, 30);
@@ -239,8 +256,11 @@ namespace VMForm.Tests
 		[Fact]
 		public void CameraSetsTheViewAndScale()
 		{
-			Make(75, 75, 50, 50, 200, 100);
+			Make(2, 2, 60, 60, 40, 20, 75, 75, 50, 50, 200, 100);
 			Run();
+			// Outside edit mode the camera takes no press: the button and the pad under it do.
+			Assert.Equal(Ev(2, 1), Touch(M.TouchDown, 20, 20));
+			Assert.Equal(Ev(1, 1), Touch(M.TouchDown, 150, 80));
 			Assert.Equal(new Size(200, 100), App.Ui(() => V.VMBox.ClientSize));
 			Assert.Equal(new[] { 150f, -100f }, new[] { M.CamMidX, M.CamMidY });
 			W(75, 0x20, 200);

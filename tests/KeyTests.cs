@@ -52,9 +52,10 @@ namespace VMForm.Tests
 		{
 			App.Open(".vectors main\nmain: HALT");
 			App.Feed(0x55, 3, 0, 1, 5, 21);
-			Key(Keys.A, true);
-			Key(Keys.A, true);
-			Key(Keys.A, false);
+			// The modifier bits stay out of the key.
+			Key(Keys.Shift | Keys.A, true);
+			Key(Keys.Shift | Keys.A, true);
+			Key(Keys.Shift | Keys.A, false);
 			App.Feed(0x55, 1, 5, 0xA0, 0x55, 1, 5, 0xA1);
 			Assert.Equal(new byte[] { 0x55, 3, 1, 5, 1, 0, 0x55, 3, 1, 5, 4, 0, 0x55, 3, 1, 5, 2, 0,
 				0x55, 6, 0, 5, (byte)Keys.A, 0, 0, 0, 0, 0x55, 6, 0, 5, 0, 0, 0, 0, 0 }, App.Sent.ToArray());
@@ -76,6 +77,21 @@ namespace VMForm.Tests
 			Key(Keys.B, false);
 			App.Feed(0x55, 1, 6, 0xA0);
 			Assert.Equal(new byte[] { 0x55, 6, 0, 6, (byte)Keys.B, 0, 0, 0, 0 }, App.Sent.ToArray());
+		}
+
+		[Fact]
+		public void KeyTrigMovedToAnotherKeyAnswersThatKeyOnly()
+		{
+			App.Open(".vectors main\nmain: HALT");
+			Trig(6, Keys.K, 0);
+			App.Feed(0x55, 5, 6, 0x20, (byte)Keys.L, 0, 0, 0);
+			Clear();
+			Key(Keys.K, true);
+			Key(Keys.K, false);
+			Assert.Empty(App.Sent);
+			Key(Keys.L, true);
+			Key(Keys.L, false);
+			Assert.Equal(new[] { 1, 1 }, new[] { Count(6, 1), Count(6, 2) });
 		}
 
 		[Fact]

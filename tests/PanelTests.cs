@@ -90,11 +90,11 @@ namespace VMForm.Tests
 		}
 
 		[Fact]
-		public void CommonDataFindsFilesUnderItsBasePath()
+		public void CommonDataFindsFilesBesideTheProgram()
 		{
 			File.WriteAllText(Path.Combine(App.Dir, "f.txt"), "x");
-			CommonData.SetBasePath(App.Dir + "/");
-			Assert.Equal(App.Dir + "/f.txt", CommonData.GetFullPath("f.txt"));
+			App.Open(".vectors main\nmain: HALT");
+			Assert.Equal(Path.Combine(App.Dir, "f.txt"), CommonData.GetFullPath("f.txt"));
 			Assert.Null(CommonData.GetFullPath("missing.txt"));
 		}
 	}

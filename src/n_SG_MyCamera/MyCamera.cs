@@ -56,6 +56,9 @@ namespace n_SG_MyCamera
         }
         public override bool TouchDown(int x, int y)
         {
+            // Like its frame, the camera is only there in edit mode.
+            if (!EditEnable)
+                return false;
             if (Contain(x, y))
             {
                 isTouchDown = true;

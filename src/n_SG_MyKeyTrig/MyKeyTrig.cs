@@ -70,6 +70,8 @@ namespace n_SG_MyKeyTrig
 			switch(Addr)
 			{
 				case v_Key:
+					// The old key stops answering for this trigger.
+					KeyBoard.SetKeyEvent(Key, null, 0);
 					Key = Data;
 					KeyBoard.SetKeyEvent(Key, KeyEvent, Mode);
 					return;

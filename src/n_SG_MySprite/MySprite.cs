@@ -584,6 +584,18 @@ namespace n_SG_MySprite
 			//模块是否灭了
 			if (!Alive)
 				return;
+			if (XSpeed == 0 && YSpeed == 0)
+				return;
+			// The tick comes on the timer's thread, so the step holds the lock that Draw holds.
+			// A speed of 100 moves one pixel a tick, and Y moves the way RolY is written.
+			lock (SYS.V.InnerChanging)
+			{
+				RefreshSafeLocation();
+				t_DL_StaX += XSpeed / 100f;
+				t_DL_StaY += (Y_Default ? YSpeed : -YSpeed) / 100f;
+				Refresh();
+			}
+			SYS.V.ReDraw = true;
 		}
 
 		/// <summary>

@@ -87,10 +87,10 @@ namespace n_VMForm
 			{
 			  FilePath=vFilePath;
 			
-			  // Keeps everything up to and including the last backslash, so "C:\a\b.bin" gives the
-			  // base path "C:\a\". A path with no backslash gives LastIndexOf -1, Remove(0) and an
-			  // empty base path.
-			  s=FilePath.Remove(FilePath.LastIndexOf('\\')+1);
+			  // Keeps everything up to and including the last directory separator ('\' on Windows,
+			  // '/' on Linux), so "C:\a\b.bin" gives the base path "C:\a\". A path with no separator
+			  // gives LastIndexOf -1, Remove(0) and an empty base path.
+			  s=FilePath.Remove(FilePath.LastIndexOf(Path.DirectorySeparatorChar)+1);
 			  n_CommonData.CommonData.SetBasePath(s);
 			}
 			GPanel=new ImagePanel(Screen.PrimaryScreen.WorkingArea.Width,Screen.PrimaryScreen.WorkingArea.Height);
@@ -290,12 +290,12 @@ namespace n_VMForm
 		
 		void UserkeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-		  KeyBoard.TrigKeyEvent(e.KeyValue,1);
+		  KeyBoard.TrigKeyEvent((int)e.KeyCode,1);
 		}
 		
 		void UserkeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-		  KeyBoard.TrigKeyEvent(e.KeyValue,0);
+		  KeyBoard.TrigKeyEvent((int)e.KeyCode,0);
 		}
 		
 		
