@@ -19,6 +19,8 @@ namespace VMForm.Tests
 		/// <summary>A pad of 300 x 200 with button 2 of 80 x 40 at RolX 20, RolY 150, running.</summary>
 		static void StartPad()
 		{
+			// The pointer is put off the window, whose moves would otherwise reach the panel.
+			App.Ui(() => Cursor.Position = Point.Empty);
 			App.Open(".vectors main\nmain: HALT");
 			App.Feed(0x55, 3, 0, 1, 1, 1, 0x55, 3, 0, 1, 2, 2);
 			App.Feed(0x55, 5, 1, 3, 44, 1, 0, 0, 0x55, 5, 1, 4, 200, 0, 0, 0);

@@ -77,24 +77,26 @@ namespace VMForm.Tests
 			return (SerialPort)typeof(MyVHTest).GetField("p", Any).GetValue(M.MyControlList[id]);
 		}
 
-		/// <summary>Runs ask (on the UI thread unless null) and answers the serial dialog it opens.</summary>
+		/// <summary>Runs ask on the UI thread and answers the serial dialog it opens.</summary>
 		static void Answer(Action ask, string name, bool rts, bool ok = true)
 		{
-			if(ask != null)
-				App.Later(ask);
+			App.Later(ask);
 			App.WaitFor(() => V.SerialSetBox.Visible);
-			App.Ui(() =>
-			{
-				foreach(Control c in V.SerialSetBox.Controls)
-				{
-					if(c is ComboBox)
-						c.Text = name;
-					if(c is CheckBox)
-						((CheckBox)c).Checked = rts;
-				}
-				((Button)(ok ? V.SerialSetBox.AcceptButton : V.SerialSetBox.CancelButton)).PerformClick();
-			});
+			App.Ui(() => Fill(name, rts, ok));
 			App.WaitFor(() => !V.SerialSetBox.Visible);
+		}
+
+		/// <summary>Gives the serial dialog a name and the box, and closes it with OK or Cancel.</summary>
+		static void Fill(string name, bool rts, bool ok)
+		{
+			foreach(Control c in V.SerialSetBox.Controls)
+			{
+				if(c is ComboBox)
+					c.Text = name;
+				if(c is CheckBox)
+					((CheckBox)c).Checked = rts;
+			}
+			((Button)(ok ? V.SerialSetBox.AcceptButton : V.SerialSetBox.CancelButton)).PerformClick();
 		}
 
 		/// <summary>Pad 1 of 300 x 200; serial port 2 at (20, 150) and serial test 3 at (150, 150), 80 x 40.</summary>
@@ -170,10 +172,15 @@ namespace VMForm.Tests
 		public void DataChannelWritesFramesAndReadsAnswers()
 		{
 			Linker.DataChannelWrite = null;
-			App.Open(".vectors main\nmain: SETA 0x0102\nLST32 0\nSETA 0x1FF\nLST32 4\nINTF 4\nSETA 0x0304\nLST32 0\nINTF 5\nST32 0x100\nINTF 5\nST32 0x104\nHALT");
-			Answer(null, Pty(), true);
-			SerialPort p = null;
-			App.WaitFor(() => (p = (SerialPort)typeof(IO.DataChannel).GetField("p", Any).GetValue(null)) != null);
+			App.Open(".vectors main\nmain: LD8 0x108\nIFF main\nSETA 0x0102\nLST32 0\nSETA 0x1FF\nLST32 4\nINTF 4\nSETA 0x0304\nLST32 0\nINTF 5\nST32 0x100\nINTF 5\nST32 0x104\nHALT");
+			// The VM's thread shows the dialog, so the answer is queued there once it shows; the
+			// program waits at its start until then.
+			string name = Pty();
+			V.SerialSetBox.Shown += (s, e) => V.SerialSetBox.BeginInvoke((Action)(() => Fill(name, true, true)));
+			VM.BASE[0x108] = 1;
+			// The channel functions are set once the port is made and its open tried.
+			App.WaitFor(() => Linker.DataChannelWrite != null);
+			SerialPort p = (SerialPort)typeof(IO.DataChannel).GetField("p", Any).GetValue(null);
 			Assert.True(p.RtsEnable && p.DtrEnable);
 			Plug(p);
 			write(Board, new byte[] { 0xAA, 0x10, 0x27, 0, 0, 0x55, 1, 2, 3, 4 }, 10);
