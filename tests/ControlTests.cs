@@ -1,10 +1,15 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using c_MyObjectSet;
 using n_M;
+using n_SG_MyLabel;
+using n_SG_MyWaveBox;
 using n_SG_MySprite;
 using n_V;
 using Xunit;
@@ -200,6 +205,27 @@ namespace VMForm.Tests
 			Assert.Equal(Color.OrangeRed.ToArgb(), s.GetPixel(27, 26).ToArgb());
 			Assert.Equal(Color.OrangeRed.ToArgb(), s.GetPixel(102, 22).ToArgb());
 			Assert.True(s.GetPixel(102, 30).R < 160);
+		}
+
+		[Fact]
+		public void FontSizesTakeAPointInEveryCulture()
+		{
+			Make(5, 5, 20, 20, 100, 30, 16, 16, 20, 100, 100, 60);
+			// The UI thread runs each call under the caller's culture.
+			CultureInfo was = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Text(5, 17, "Arial, 12.5");
+				Text(16, 17, "Arial, 12.5");
+				Assert.Equal(12, App.Ui(() => ((MyLabel)M.MyControlList[5]).FontSize));
+				Assert.Equal(12, App.Ui(() => ((MyWaveBox)M.MyControlList[16]).FontSize));
+				Assert.Equal(12.5f, Common.GetFontFromString(Common.GetStringFromFont(new Font("Arial", 12.5f))).Size);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = was;
+			}
 		}
 
 		[Fact]

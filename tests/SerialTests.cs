@@ -157,15 +157,45 @@ namespace VMForm.Tests
 			// Count, read, mark 1 and peek 1 ahead, read, count; then send one byte.
 			App.Feed(0x55, 1, 2, 161, 0x55, 1, 2, 160, 0x55, 5, 2, 19, 0, 0, 0, 0, 0x55, 5, 2, 20, 1, 0, 0, 0);
 			App.Feed(0x55, 1, 2, 162, 0x55, 1, 2, 160, 0x55, 1, 2, 161, 0x55, 5, 2, 17, 0x41, 0, 0, 0);
-			byte[] a = new byte[45];
-			for(int i = 0; i < 5; i++)
+			// The last byte, then a read of the empty ring, which answers 0 and keeps the count at 0.
+			App.Feed(0x55, 1, 2, 160, 0x55, 1, 2, 160, 0x55, 1, 2, 161);
+			byte[] a = new byte[72];
+			for(int i = 0; i < 8; i++)
 			{
 				new byte[] { 0x55, 6, 0, 2 }.CopyTo(a, i * 9);
-				a[i * 9 + 4] = new byte[] { 3, 5, 7, 6, 1 }[i];
+				a[i * 9 + 4] = new byte[] { 3, 5, 7, 6, 1, 7, 0, 0 }[i];
 			}
 			Assert.Equal(a, App.Sent.ToArray());
 			Assert.Equal(new byte[] { 0x41 }, FromBoard(1));
 			Assert.DoesNotContain("E_v", SYS.V.SysMessage);
+			// A burst is taken whole, not a byte a tick.
+			write(Board, new byte[300], 300);
+			Thread.Sleep(300);
+			App.Sent.Clear();
+			App.Feed(0x55, 1, 2, 161);
+			Assert.Equal(new byte[] { 0x55, 6, 0, 2, 44, 1, 0, 0, 0 }, App.Sent.ToArray());
+		}
+
+		[Fact]
+		public void BoardHandshakeInOneEventConnectsThePort()
+		{
+			App.Open(".vectors main\nmain: HALT");
+			SerialPort p = new SerialPort(Pty()) { ReadTimeout = 100 };
+			Plug(p);
+			write(Board, new byte[] { 1, 85, 2, 0, 0, 0 }, 6);
+			Thread.Sleep(100);
+			// Mono's SerialPort raises no DataReceived, so the test raises it once for all the bytes.
+			typeof(IO).GetMethod("AckDataReceived", Any).Invoke(null, new object[] { p, EventArgs.Empty });
+			try
+			{
+				Assert.Same(p, IO.port);
+				Assert.Equal(new byte[] { 0x55, 0, 0 }, FromBoard(3));
+			}
+			finally
+			{
+				IO.Close();
+				IO.port = null;
+			}
 		}
 
 		[Fact]
@@ -189,6 +219,17 @@ namespace VMForm.Tests
 			Assert.Equal(10000, BitConverter.ToInt32(VM.BASE, 0x100));
 			Assert.Equal(0, BitConverter.ToInt32(VM.BASE, 0x104));
 			Assert.Equal("ERROR", App.Ui(() => V.VMBox.Text));
+		}
+
+		[Fact]
+		public void DataChannelOnAPortThatDoesNotOpenSaysSoAndGoesOn()
+		{
+			Linker.DataChannelWrite = null;
+			App.Open(".vectors main\nmain: LD8 0x108\nIFF main\nSETA 0x0102\nLST32 0\nINTF 4\nINTF 5\nHALT");
+			V.SerialSetBox.Shown += (s, e) => V.SerialSetBox.BeginInvoke((Action)(() => Fill("/dev/none", false, true)));
+			VM.BASE[0x108] = 1;
+			App.WaitFor(() => VM.isQuit);
+			Assert.Contains("SerialPort Open Error", SYS.V.SysMessage);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Drawing.Drawing2D;
 
 using n_Common;
@@ -21,7 +22,7 @@ namespace c_MyObjectSet
 			string tfn = s[0].Trim(' ');
 			// The size is parsed before the length check, so a string without a comma throws
 			// instead of returning null.
-			float ts = float.Parse(s[1].Trim(' '));
+			float ts = float.Parse(s[1].Trim(' '), CultureInfo.InvariantCulture);
 			
 			if(s.Length > 3)
 				return null;
@@ -88,7 +89,7 @@ namespace c_MyObjectSet
 				s = "," + s;
 			}
 
-			return TextFont.Name + "," + TextFont.Size + s;
+			return TextFont.Name + "," + TextFont.Size.ToString(CultureInfo.InvariantCulture) + s;
 		}		
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Globalization;
 using System.Drawing.Drawing2D;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
@@ -39,7 +40,7 @@ namespace n_Common
 			// two parts or a bad size throw instead of returning null.
 			string[] Parts = Font.Split(',');
 			string Name = Parts[0].Trim(' ');
-			float Size = float.Parse(Parts[1].Trim(' '));
+			float Size = float.Parse(Parts[1].Trim(' '), CultureInfo.InvariantCulture);
 			if(Parts.Length > 3)
 				return null;
 			Common.Font Result = new Common.Font(Name, Size);

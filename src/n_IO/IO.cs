@@ -4,6 +4,7 @@ using System.Threading;
 using n_VMForm;
 using n_Linker;
 using n_V;
+using n_SYS;
 using System.Management;
 using Microsoft.VisualBasic.Devices;
 namespace n_IO
@@ -101,38 +102,44 @@ namespace n_IO
 		private static void AckDataReceived(object sender, EventArgs e)
 		{
 			SerialPort p = (SerialPort)sender;
-			byte Data = (byte)p.ReadByte();
-			// The handshake is five bytes: 85 followed by 2, 0, 0, 0; any mismatch restarts
-			// matching from the next byte.
-			WriteBuffer[Length] = Data;
-			Length++;
-			// A first byte other than 85 is dropped at once, so the buffer only ever holds a
-			// candidate handshake start.
-			if(Length == 1 && Data != 85)
+			// One event may bring several bytes, so every byte waiting is taken.
+			while(p.BytesToRead > 0)
 			{
-				Length = 0;
-				return;
-			}
-			if(Length < 5)
-				return;
-			if(WriteBuffer[1] != 2 || WriteBuffer[2] != 0 || WriteBuffer[3] != 0 || WriteBuffer[4] != 0)
-			{
-				Length = 0;
-				return;
-			}
+				byte Data = (byte)p.ReadByte();
+				// The handshake is five bytes: 85 followed by 2, 0, 0, 0; any mismatch restarts
+				// matching from the next byte.
+				WriteBuffer[Length] = Data;
+				Length++;
+				// A first byte other than 85 is dropped at once, so the buffer only ever holds a
+				// candidate handshake start.
+				if(Length == 1 && Data != 85)
+				{
+					Length = 0;
+					continue;
+				}
+				if(Length < 5)
+					continue;
+				if(WriteBuffer[1] != 2 || WriteBuffer[2] != 0 || WriteBuffer[3] != 0 || WriteBuffer[4] != 0)
+				{
+					Length = 0;
+					continue;
+				}
 			
-			// Unsubscribing first stops this port from feeding the handshake buffer once it
-			// becomes the live connection.
-			p.DataReceived -= AckDataReceived;
-			port = p;
-			Linker.isConnected = true;
-			port.DiscardInBuffer();
-			port.DiscardOutBuffer();
-			Linker.SendStartCommand();
-			Length = 0;
-			// The receive thread is started only here, after a port has answered, so it never
-			// reads from a null port.
-			t.Start();
+				// Unsubscribing every scanned port first stops them from feeding the handshake buffer
+				// once this one becomes the live connection.
+				for(int i = 0; i < PortNumber; i++)
+					PortList[i].DataReceived -= AckDataReceived;
+				port = p;
+				Linker.isConnected = true;
+				port.DiscardInBuffer();
+				port.DiscardOutBuffer();
+				Linker.SendStartCommand();
+				Length = 0;
+				// The receive thread is started only here, after a port has answered, so it never
+				// reads from a null port.
+				t.Start();
+				return;
+			}
 		}
 
 		private static void ReceiveThread()
@@ -180,7 +187,10 @@ namespace n_IO
 						}
 						p.Open();
 					}
-					catch{}
+					catch
+					{
+						SYS.AddMessage("SerialPort Open Error\n");
+					}
 				}
 				SendBuffer = new byte[10];
 				Linker.DataChannelWrite = DataChannelWrite;
@@ -208,7 +218,10 @@ namespace n_IO
 			public static void DataChannelWrite(int addr, int data)
             {
 				// A write frame is 7 bytes: 0xA1, address low and high byte, one data byte, then
-				// three zero bytes; only the low 8 bits of data are sent.
+				// three zero bytes; only the low 8 bits of data are sent. Without an open port
+				// nothing is sent.
+				if(p == null || !p.IsOpen)
+					return;
 				SendBuffer[0] = 0xA1;
 				SendBuffer[1] = (byte)(addr % 0x100);
 				SendBuffer[2] = (byte)(addr / 0x100);
@@ -223,6 +236,9 @@ namespace n_IO
 			//Read
 			public static int DataChannelRead(int addr)
 			{
+				// Without an open port the answer is 0.
+				if(p == null || !p.IsOpen)
+					return 0;
 				SendBuffer[0] = 0xA0;
 				SendBuffer[1] = (byte)(addr % 0x100);
 				SendBuffer[2] = (byte)(addr / 0x100);

@@ -51,6 +51,14 @@ namespace n_SG_MyBitmapBox
         }
         public void RefreshBaseData()
         {
+            // The bitmap, graphics and brushes of the run before are let go.
+            if (BackBitmap != null)
+            {
+                g.Dispose();
+                BackBitmap.Dispose();
+                BackBrush.Dispose();
+                ForeBrush.Dispose();
+            }
             BackBrush = new SolidBrush(BackColor);
             ForeBrush = new SolidBrush(ForeColor);
             BackBitmap = new Bitmap(DL_Width, DL_Height);

@@ -460,6 +460,12 @@ namespace n_SG_MyControl
                     return DL_RolOffsetX;
                 case c_RolOffsetY:
                     return DL_RolOffsetY;
+                case c_BackColor:
+                    return BackColor.ToArgb();
+                case c_ForeColor:
+                    return ForeColor.ToArgb();
+                case c_FrameColor:
+                    return FrameColor.ToArgb();
                 default:
                     return ExRead(addr);
             }

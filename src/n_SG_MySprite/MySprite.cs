@@ -248,7 +248,7 @@ namespace n_SG_MySprite
 				{
 					SG.MRectangle.Draw(Color.Red, 1, GetAbsoluteStaX(), GetAbsoluteStaY(), DL_Width, DL_Height);
 					SG.MLine.Draw(Color.Red, 1, GetAbsoluteStaX(), GetAbsoluteStaY(), GetAbsoluteStaX() + DL_Width, GetAbsoluteStaY() + DL_Height);
-					SG.MLine.Draw(Color.Red, 1, GetAbsoluteStaX(), GetAbsoluteStaY(), GetAbsoluteStaX() + DL_Width, GetAbsoluteStaY() - DL_Height);
+					SG.MLine.Draw(Color.Red, 1, GetAbsoluteStaX(), GetAbsoluteStaY() + DL_Height, GetAbsoluteStaX() + DL_Width, GetAbsoluteStaY());
 				}
 
 			}

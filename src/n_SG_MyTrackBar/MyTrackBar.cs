@@ -90,11 +90,11 @@ namespace n_SG_MyTrackBar
 
         void SetValue(int x)
         {
-            // Half a value step is added so that x rounds to the nearest value instead of down.
-            // For example, width 200 and range 100 gives a step of 2 pixels; adding 1 makes offset
-            // 199 map to 100 rather than 99.
-            x = x + DL_Width / (DL_MaxValue - DL_MinValue) / 2;
-            int NewValue = DL_MinValue + (DL_MaxValue - DL_MinValue) * (x - V_StaX) / DL_Width;
+            // Half the width is added to offset times range before the division, so that x rounds
+            // to the nearest value instead of down. For example, width 200 and range 100 make
+            // offset 199 map to 100 rather than 99, and width 150 makes offset 148 map to 99.
+            x = (x - V_StaX) * (DL_MaxValue - DL_MinValue) + DL_Width / 2;
+            int NewValue = DL_MinValue + x / DL_Width;
             // ValueChanged fires only when the integer value actually changes.
             if (DL_Value != NewValue)
             {
@@ -136,9 +136,11 @@ namespace n_SG_MyTrackBar
             {
                 case v_MinValue:
                     DL_MinValue = Data;
+                    if (DL_Value < DL_MinValue) DL_Value = DL_MinValue;
                     break;
                 case v_MaxValue:
                     DL_MaxValue = Data;
+                    if (DL_Value > DL_MaxValue) DL_Value = DL_MaxValue;
                     break;
                 default:
                     VCodeWriteError(Addr);

@@ -78,8 +78,7 @@ namespace n_SG_MyVHTest{
 			FontSize = fs;
 			
 			t = new MmTimer();
-			// Polls every 10 ms and reads at most one byte per tick, so intake is capped near 100
-			// bytes per second.
+			// Polls every 10 ms and takes every byte waiting at each tick.
 			t.Interval = 10;
 			t.Tick += TimerTick;
 			if(SG.Running)
@@ -160,10 +159,16 @@ namespace n_SG_MyVHTest{
 			}
 			if(Command == 160)
 			{
-				// Start is not checked against Length, so reading an empty ring returns stale
-				// bytes and moves Start past the write position.
-				DL[v_Data] = RBuffer[Start];
-				Start++;Start %= MaxLength;
+				// An empty ring (Start at Length) answers 0 and leaves Start where it is.
+				if(Start == Length)
+				{
+					DL[v_Data] = 0;
+				}
+				else
+				{
+					DL[v_Data] = RBuffer[Start];
+					Start++;Start %= MaxLength;
+				}
 			}
 			if(Command == 161)
 			{
@@ -253,9 +258,12 @@ namespace n_SG_MyVHTest{
 				// A port that failed to open is still polled; the exception is swallowed below.
 				if(p != null)
 				{
-		        	RBuffer[Length] =(byte)p.ReadByte();
-		        	// Overflow overwrites the oldest bytes without moving Start.
-		        	Length++;Length %= MaxLength;
+					while(p.BytesToRead > 0)
+					{
+						RBuffer[Length] =(byte)p.ReadByte();
+						// Overflow overwrites the oldest bytes without moving Start.
+						Length++;Length %= MaxLength;
+					}
 				}
 			}
 			catch

@@ -84,6 +84,12 @@ namespace n_SG_MyWaveBox
 			// One sample every 5 pixels: a 400-pixel-wide box shows 80 samples.
 			VisibleNumber = DL_Width/5;
 			
+			// The bitmap and graphics of the run before are let go.
+			if(BackBitmap != null)
+			{
+				g.Dispose();
+				BackBitmap.Dispose();
+			}
 			BackBitmap = new Bitmap(DL_Width,DL_Height);
 			g = Graphics.FromImage(BackBitmap);
 			

@@ -138,6 +138,7 @@ namespace n_VMForm
 			// unchanged.
 			FileStream FStream=File.Open(FilePath,FileMode.OpenOrCreate);
 			FStream.Read(VM.ByteCodeList,0,VM.ByteCodeList.Length);
+			FStream.Close();
 			
 			
 			

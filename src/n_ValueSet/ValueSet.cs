@@ -79,8 +79,8 @@ namespace n_ValueSet
 				
 			for(i = 0;i < ValueList.Length;i++)
 			{
-				// An entry without ":" has one element, so indexing [1] throws.
-				if(ValueList[i] != null && ValueList[i][0] == Name)
+				// An entry without ":" has no value and is passed over.
+				if(ValueList[i] != null && ValueList[i].Length > 1 && ValueList[i][0] == Name)
 					return ValueList[i][1];
 			}
 			return null;
