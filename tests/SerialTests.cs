@@ -112,6 +112,19 @@ namespace VMForm.Tests
 			App.Ui(() => SYS.SetMessage(""));
 		}
 
+		/// <summary>
+		/// Starts a program whose first channel call opens the data channel, and answers its dialog
+		/// with name and the box. The VM's thread shows the dialog, so the answer is queued there
+		/// once it shows; the program waits at its start until then.
+		/// </summary>
+		static void StartChannel(string program, string name, bool rts)
+		{
+			Linker.DataChannelWrite = null;
+			App.Open(".vectors main\nmain: LD8 0x108\nIFF main\n" + program);
+			V.SerialSetBox.Shown += (s, e) => V.SerialSetBox.BeginInvoke((Action)(() => Fill(name, rts, true)));
+			VM.BASE[0x108] = 1;
+		}
+
 		static Action Touch(int x)
 		{
 			return () => typeof(Control).GetMethod("OnMouseDown", Any).Invoke(n_VMForm.VMForm.GPanel,
@@ -201,13 +214,7 @@ namespace VMForm.Tests
 		[Fact]
 		public void DataChannelWritesFramesAndReadsAnswers()
 		{
-			Linker.DataChannelWrite = null;
-			App.Open(".vectors main\nmain: LD8 0x108\nIFF main\nSETA 0x0102\nLST32 0\nSETA 0x1FF\nLST32 4\nINTF 4\nSETA 0x0304\nLST32 0\nINTF 5\nST32 0x100\nINTF 5\nST32 0x104\nHALT");
-			// The VM's thread shows the dialog, so the answer is queued there once it shows; the
-			// program waits at its start until then.
-			string name = Pty();
-			V.SerialSetBox.Shown += (s, e) => V.SerialSetBox.BeginInvoke((Action)(() => Fill(name, true, true)));
-			VM.BASE[0x108] = 1;
+			StartChannel("SETA 0x0102\nLST32 0\nSETA 0x1FF\nLST32 4\nINTF 4\nSETA 0x0304\nLST32 0\nINTF 5\nST32 0x100\nINTF 5\nST32 0x104\nHALT", Pty(), true);
 			// The channel functions are set once the port is made and its open tried.
 			App.WaitFor(() => Linker.DataChannelWrite != null);
 			SerialPort p = (SerialPort)typeof(IO.DataChannel).GetField("p", Any).GetValue(null);
@@ -224,10 +231,7 @@ namespace VMForm.Tests
 		[Fact]
 		public void DataChannelOnAPortThatDoesNotOpenSaysSoAndGoesOn()
 		{
-			Linker.DataChannelWrite = null;
-			App.Open(".vectors main\nmain: LD8 0x108\nIFF main\nSETA 0x0102\nLST32 0\nINTF 4\nINTF 5\nHALT");
-			V.SerialSetBox.Shown += (s, e) => V.SerialSetBox.BeginInvoke((Action)(() => Fill("/dev/none", false, true)));
-			VM.BASE[0x108] = 1;
+			StartChannel("SETA 0x0102\nLST32 0\nINTF 4\nINTF 5\nHALT", "/dev/none", false);
 			App.WaitFor(() => VM.isQuit);
 			Assert.Contains("SerialPort Open Error", SYS.V.SysMessage);
 		}
