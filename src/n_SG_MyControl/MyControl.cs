@@ -58,7 +58,7 @@ namespace n_SG_MyControl
         float LastX = 0, LastY = 0;
         int MouseOnSizePort = -1;
         int MouseSelectSizePort = -1;
-        float BSX = 0, BSY = 0;
+        float BaseStaX = 0, BaseStaY = 0;
         float BaseWidth = 0, BaseHeight = 0;
         #endregion 
         public int ID = 0;
@@ -202,7 +202,7 @@ namespace n_SG_MyControl
         /// Draws the eight resize handles of the selected widget; the handle under the mouse is
         /// red, the others green.
         /// </summary>
-        public void Draw1()
+        public void DrawSizePorts()
         { 
             for(int i=0;i<SizePadding-1;i++){
                 if(this==n_M.M.SelectedObj){
@@ -229,8 +229,8 @@ namespace n_SG_MyControl
                 LastX = x;
                 LastY = y;
                 MouseSelectSizePort = MouseOnSizePort;
-                BSX = V_StaX;
-                BSY = V_StaY;
+                BaseStaX = V_StaX;
+                BaseStaY = V_StaY;
                 BaseWidth = DL_Width;
                 BaseHeight = DL_Height;
 
@@ -242,8 +242,8 @@ namespace n_SG_MyControl
             isMousePress = false;
         }
         /// <summary>
-        /// Refreshes the hovered handle on every move, even without a press, so Draw1 can highlight
-        /// it.
+        /// Refreshes the hovered handle on every move, even without a press, so DrawSizePorts can
+        /// highlight it.
         /// </summary>
         public bool EditTouchMove(int x , int y){
             MouseOnSizePort = GetNumberOfSizePort(x, y);
@@ -262,25 +262,25 @@ namespace n_SG_MyControl
             }
             float baseWidth = BaseWidth;
             float baseHeight = BaseHeight;
-            float bYP_StaX = BSX;
-            float bYP_StaY = BSY;
+            float baseStaX = BaseStaX;
+            float baseStaY = BaseStaY;
             // Handles run clockwise from top-left: 0 top-left, 1 top, 2 top-right, 3 right, 4
             // bottom-right, 5 bottom, 6 bottom-left, 7 left. A top or left handle moves the edge
             // and shrinks the size by the same amount.
             switch (MouseSelectSizePort)
             {
                 case 0:
-                    bYP_StaY += y - LastY;
+                    baseStaY += y - LastY;
                     baseHeight -= y - LastY;
-                    bYP_StaX += x - LastX;
+                    baseStaX += x - LastX;
                     baseWidth -= x - LastX;
                     break;
                 case 1:
-                    bYP_StaY += y - LastY;
+                    baseStaY += y - LastY;
                     baseHeight -= y - LastY;
                     break;
                 case 2:
-                    bYP_StaY += y - LastY;
+                    baseStaY += y - LastY;
                     baseHeight -= y - LastY;
                     baseWidth += x-LastX;
                     break;
@@ -296,11 +296,11 @@ namespace n_SG_MyControl
                     break;
                 case 6:
                     baseHeight += y - LastY;
-                    bYP_StaX += x - LastX;
+                    baseStaX += x - LastX;
                     baseWidth -= x - LastX;
                     break;
                 case 7:
-                    bYP_StaX += x - LastX;
+                    baseStaX += x - LastX;
                     baseWidth -= x - LastX;
                     break;
             }
@@ -310,13 +310,13 @@ namespace n_SG_MyControl
             {
                 BaseWidth = baseWidth;
                 LastX = x;
-                BSX = bYP_StaX;
+                BaseStaX = baseStaX;
             }
             if (baseHeight >= 11)
             {
                 BaseHeight = baseHeight;
                 LastY = y;
-                BSY = bYP_StaY;
+                BaseStaY = baseStaY;
             }
             DL_Width = (int)BaseWidth;
             DL_Height = (int)BaseHeight;
@@ -325,36 +325,36 @@ namespace n_SG_MyControl
             switch (MouseSelectSizePort)
             {
                 case 0:
-                    V_StaX = (int)(BSX - (DL_Width - BaseWidth));
-                    V_StaY = (int)(BSY - (DL_Height - BaseHeight));
+                    V_StaX = (int)(BaseStaX - (DL_Width - BaseWidth));
+                    V_StaY = (int)(BaseStaY - (DL_Height - BaseHeight));
                     break;
                 case 1:
-                    V_StaX = (int)BSX;
-                    V_StaY = (int)(BSY - (DL_Height - BaseHeight));
+                    V_StaX = (int)BaseStaX;
+                    V_StaY = (int)(BaseStaY - (DL_Height - BaseHeight));
                     break;
                 case 2:
-                    V_StaX = (int)(BSX);
-                    V_StaY = (int)(BSY - (DL_Height - BaseHeight));
+                    V_StaX = (int)(BaseStaX);
+                    V_StaY = (int)(BaseStaY - (DL_Height - BaseHeight));
                     break;
                 case 3:
-                    V_StaX = (int)(BSX);
-                    V_StaY = (int)(BSY);
+                    V_StaX = (int)(BaseStaX);
+                    V_StaY = (int)(BaseStaY);
                     break;
                 case 4:
-                    V_StaX = (int)(BSX);
-                    V_StaY = (int)(BSY);
+                    V_StaX = (int)(BaseStaX);
+                    V_StaY = (int)(BaseStaY);
                     break;
                 case 5:
-                    V_StaX = (int)(BSX);
-                    V_StaY = (int)(BSY);
+                    V_StaX = (int)(BaseStaX);
+                    V_StaY = (int)(BaseStaY);
                     break;
                 case 6:
-                    V_StaX = (int)(BSX - (DL_Width - BaseWidth));
-                    V_StaY = (int)(BSY);
+                    V_StaX = (int)(BaseStaX - (DL_Width - BaseWidth));
+                    V_StaY = (int)(BaseStaY);
                     break;
                 case 7:
-                    V_StaX = (int)(BSX - (DL_Width - BaseWidth));
-                    V_StaY = (int)(BSY);
+                    V_StaX = (int)(BaseStaX - (DL_Width - BaseWidth));
+                    V_StaY = (int)(BaseStaY);
                     break;
             }
             return false;
@@ -373,27 +373,27 @@ namespace n_SG_MyControl
         /// midpoints.
         /// </summary>
         private Rectangle GetRectangleOfSizePort(int Index){
-            int a = GetAbsoluteStaX();
-            int b = GetAbsoluteStaY();
-            int c = GetAbsoluteMidX();
-            int d = GetAbsoluteMidY();
+            int staX = GetAbsoluteStaX();
+            int staY = GetAbsoluteStaY();
+            int midX = GetAbsoluteMidX();
+            int midY = GetAbsoluteMidY();
             switch(Index){
                 case 0:
-                    return new Rectangle(a - SizePadding, b - SizePadding, SizePadding, SizePadding);
+                    return new Rectangle(staX - SizePadding, staY - SizePadding, SizePadding, SizePadding);
                 case 1:
-                    return new Rectangle(c - SizePadding / 2, b - SizePadding, SizePadding, SizePadding);
+                    return new Rectangle(midX - SizePadding / 2, staY - SizePadding, SizePadding, SizePadding);
                 case 2:
-                    return new Rectangle(a + DL_Width, b - SizePadding, SizePadding, SizePadding);
+                    return new Rectangle(staX + DL_Width, staY - SizePadding, SizePadding, SizePadding);
                 case 3:
-                    return new Rectangle(a + DL_Width, d - SizePadding / 2, SizePadding, SizePadding);
+                    return new Rectangle(staX + DL_Width, midY - SizePadding / 2, SizePadding, SizePadding);
                 case 4:
-                    return new Rectangle(a + DL_Width, b + DL_Height, SizePadding, SizePadding);
+                    return new Rectangle(staX + DL_Width, staY + DL_Height, SizePadding, SizePadding);
                 case 5:
-                    return new Rectangle(c -SizePadding/2, b + DL_Height, SizePadding, SizePadding);
+                    return new Rectangle(midX -SizePadding/2, staY + DL_Height, SizePadding, SizePadding);
                 case 6:
-                    return new Rectangle(a - SizePadding, b + DL_Height, SizePadding, SizePadding);
+                    return new Rectangle(staX - SizePadding, staY + DL_Height, SizePadding, SizePadding);
                 case 7:
-                    return new Rectangle(a - SizePadding, d - SizePadding/2, SizePadding, SizePadding);
+                    return new Rectangle(staX - SizePadding, midY - SizePadding/2, SizePadding, SizePadding);
             }
             return Rectangle.Empty;
         }
@@ -424,8 +424,8 @@ namespace n_SG_MyControl
                 Byte d2 = 0;
                 Byte d3 = 0;
                 IntToByte(data, out d0, out d1, out d2, out d3);
-                SendBuffer[0] = 0x55; ;
-                SendBuffer[1] = 0x6; ;
+                SendBuffer[0] = 0x55;
+                SendBuffer[1] = 0x6;
                 SendBuffer[2] = 0x0;
                 // The ID is cut to one byte, so IDs above 255 wrap in the reply.
                 SendBuffer[3] = (Byte)ID;
@@ -532,7 +532,7 @@ namespace n_SG_MyControl
          /// </summary>
          protected bool GetBool(int d)
          {
-             return ((d & 0xff) == 0) ? false : true;
+             return (d & 0xff) != 0;
          }
          protected int GetInt(bool b)
          {
@@ -587,9 +587,7 @@ namespace n_SG_MyControl
              long dat= D;
              if (dat < 0)
              {
-                 dat += 2147483647;
-                 dat += 2147483647;
-                 dat += 2;
+                 dat += 0x100000000;
              }
              d0 = (Byte)(dat % 256);
              dat /= 256;
@@ -612,7 +610,7 @@ namespace n_SG_MyControl
              long d1 = buffer[StartIndex + 1];
              long d2 = buffer[StartIndex + 2];
              long d3 = buffer[StartIndex + 3];
-             d = d0 + d1 * 256 + d2 * 256 * 256 + d3 * 256 * 256 * 256; ;
+             d = d0 + d1 * 256 + d2 * 256 * 256 + d3 * 256 * 256 * 256;
              long dmax = 0x100000000;
              if (d >= dmax / 2)
              {
