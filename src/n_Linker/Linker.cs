@@ -225,7 +225,7 @@ namespace n_Linker
 						case 6:
 							//创建View
 							tmMyTrackBar=new MyTrackBar(Color.LightBlue,Color.Blue,10,10,10,10);
-							tmMyTrackBar.ValueChanged= new MyTrackBar.d_ValueChanged(TraceBarChanged);
+							tmMyTrackBar.ValueChanged= new MyTrackBar.d_ValueChanged(TrackBarChanged);
 							tmMyTrackBar.ID=MyControlID;
 							M.MyControlList[MyControlID]=tmMyTrackBar;
 							Log("创建 TrackBar\n");
@@ -420,88 +420,73 @@ namespace n_Linker
 		//*******************控件时间函数
 		private static void CheckBoxChanged(Object sender)
 		{
-			MyCheckBox HexBox=(MyCheckBox)sender;
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x01);
+			SendEventFlag(((MyCheckBox)sender).ID,0x01);
 		}
 
-		private static void TraceBarChanged(Object sender)
+		private static void TrackBarChanged(Object sender)
 		{
-			MyTrackBar HexBox=(MyTrackBar)sender;
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x01);
+			SendEventFlag(((MyTrackBar)sender).ID,0x01);
 		}
 
 		private static void UserButtonDown(Object sender)
 		{
-			MyButton HexBox=(MyButton)sender;
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x01);
+			SendEventFlag(((MyButton)sender).ID,0x01);
 		}
 		private static void UserButtonUp(Object sender)
 		{
-			MyButton HexBox=(MyButton)sender;
-			int tmpID=HexBox.ID;
-            SendEventFlag(tmpID, 0x02);
+			SendEventFlag(((MyButton)sender).ID,0x02);
 		}
 
 		private static void NumberBoxDown(Object sender)
 		{
 			MyNumberBox tmModule=(MyNumberBox)sender;
 			//增加一个对话框用于输入
-            string tmpForm=n_V.V.NumberInputBox.Run(tmModule.DL_Value);
-			if(tmpForm!=null)
+            string value=n_V.V.NumberInputBox.Run(tmModule.DL_Value);
+			if(value!=null)
 			{
-				tmModule.DL_Value=Int32.Parse(tmpForm);
+				tmModule.DL_Value=Int32.Parse(value);
 			}
 		}
 
         private static void UserPanelDown(Object sender, int x, int y)
 		{
-			MyPanel HexBox=(MyPanel)sender;
-			HexBox.SetMouseLocation(x,y);
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x01);
+			MyPanel panel=(MyPanel)sender;
+			panel.SetMouseLocation(x,y);
+			SendEventFlag(panel.ID,0x01);
 		}
         private static void UserPanelUp(Object sender, int x, int y)
 		{
-			MyPanel HexBox=(MyPanel)sender;
-			HexBox.SetMouseLocation(x,y);
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x02);
+			MyPanel panel=(MyPanel)sender;
+			panel.SetMouseLocation(x,y);
+			SendEventFlag(panel.ID,0x02);
 		}
         private static void UserPanelMove(Object sender, int x, int y)
 		{
-			MyPanel HexBox=(MyPanel)sender;
-			HexBox.SetMouseLocation(x,y);//设置鼠标
-			int tmpID=HexBox.ID;
+			MyPanel panel=(MyPanel)sender;
+			panel.SetMouseLocation(x,y);//设置鼠标
             if (IO.ReadData) return;
-			SendEventFlag(tmpID,0x04);
+			SendEventFlag(panel.ID,0x04);
 		}
 
 		private static void SerialDown(Object sender)
 		{
-            bool tmpOp = false;
-			string tmpForm=n_V.V.SerialSetBox.Run(out tmpOp);
-			if(tmpForm!=null)
+            bool isRts = false;
+			string portName=n_V.V.SerialSetBox.Run(out isRts);
+			if(portName!=null)
 			{
 				if(sender is MySerialPort)
-					((MySerialPort)sender).Open(tmpForm,tmpOp);
+					((MySerialPort)sender).Open(portName,isRts);
 				else
-					((MyVHTest)sender).Open(tmpForm);
+					((MyVHTest)sender).Open(portName);
 			}
 		}
 		private static void UserSpriteDown(Object sender)
 		{
-			MySprite HexBox=(MySprite)sender;
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x80);
+			SendEventFlag(((MySprite)sender).ID,0x80);
 		}
 		private static void UserSpriteUp(Object sender)
 		{
-			MySprite HexBox=(MySprite)sender;
-			int tmpID=HexBox.ID;
-			SendEventFlag(tmpID,0x02);
+			SendEventFlag(((MySprite)sender).ID,0x02);
 		}
 
 		public static void SendData(int n,byte[] Buffer)
