@@ -148,9 +148,8 @@ namespace n_SG_MySprite
 		public MySprite(int x, int y, int w, int h)
 			: base(x, y, w, h)
 		{
-			// The array length reuses the constant 50, so there are 50 image slots. ImageNumber
-			// starts at 1, so slot 0 stays empty unless set elsewhere.
-			BackBitmapList = new Bitmap[CMD_StopSay];//50
+			// 50 image slots. ImageNumber starts at 1, so slot 0 stays empty unless set elsewhere.
+			BackBitmapList = new Bitmap[50];
 			ImageNumber = 1;
 			FontSize = 12;
 			Text = null;
@@ -409,17 +408,17 @@ namespace n_SG_MySprite
 		/// </summary>
 		public override void Decode(int Command, byte[] Buffer)
 		{
-			// Commands 16, 17 and CMD_AddBitmap carry a GBK string. They set the bubble text, the
+			// SetText, SetFont and CMD_AddBitmap carry a GBK string. They set the bubble text, the
 			// font size, or append image files.
-			if (Command == 16 || Command == 17 || Command == CMD_AddBitmap)
+			if (Command == SetText || Command == SetFont || Command == CMD_AddBitmap)
 			{
 				string aStr = MyControl.DecodeGBK(Buffer);
 				n_Common.Common.Font aFont;
-				if (Command == 16)
+				if (Command == SetText)
 				{
 					Text = aStr;
 				}
-				else if (Command == 17)
+				else if (Command == SetFont)
 				{
 					aFont = Common.GetFontFromString(aStr);
 					FontSize = (int)aFont.Size;
@@ -457,8 +456,7 @@ namespace n_SG_MySprite
 			}
 			else if (Command == CMD_SetID)
 			{
-				int ID = SwitchData(Buffer, 4);
-				TargetID = ID;
+				TargetID = SwitchData(Buffer, 4);
 			}
 			else if ((Command & 0x80) == 0)
 			{
@@ -705,7 +703,7 @@ namespace n_SG_MySprite
 			MyControl[] MControlList = M.MyControlList;
 			int MsLength = M.ListLength;
 
-			MySprite Plan;
+			MySprite Other;
 
 			//B碰A的结果
 			HitID = 0;
@@ -718,26 +716,26 @@ namespace n_SG_MySprite
 				if (!(MControlList[i] is MySprite) || MControlList[i] == this)
 					continue;
 
-				Plan = (MySprite)MControlList[i];
+				Other = (MySprite)MControlList[i];
 
 				//模块是否灭了
-				if (!Plan.Alive)
+				if (!Other.Alive)
 					continue;
 
 				// Two polygons are treated as touching when any corner of one lies inside the
 				// other. Shapes that cross without enclosing a corner are not detected.
 				if (
 					//A的碰撞矩阵一个顶点在B内
-					Plan.myGraphicsPath.IsVisible(x0, y0) ||
-					Plan.myGraphicsPath.IsVisible(x1, y1) ||
-					Plan.myGraphicsPath.IsVisible(x2, y2) ||
-					Plan.myGraphicsPath.IsVisible(x3, y3) ||
+					Other.myGraphicsPath.IsVisible(x0, y0) ||
+					Other.myGraphicsPath.IsVisible(x1, y1) ||
+					Other.myGraphicsPath.IsVisible(x2, y2) ||
+					Other.myGraphicsPath.IsVisible(x3, y3) ||
 
 					//B的碰撞矩阵一个顶点在A内
-					myGraphicsPath.IsVisible(Plan.x0, Plan.y0) ||
-					myGraphicsPath.IsVisible(Plan.x1, Plan.y1) ||
-					myGraphicsPath.IsVisible(Plan.x2, Plan.y2) ||
-					myGraphicsPath.IsVisible(Plan.x3, Plan.y3)
+					myGraphicsPath.IsVisible(Other.x0, Other.y0) ||
+					myGraphicsPath.IsVisible(Other.x1, Other.y1) ||
+					myGraphicsPath.IsVisible(Other.x2, Other.y2) ||
+					myGraphicsPath.IsVisible(Other.x3, Other.y3)
 				)
 				{
 					isHited = true;
@@ -780,8 +778,8 @@ namespace n_SG_MySprite
 				{
 					// The hit is mirrored onto the other sprite, which gets this sprite's ID and
 					// flag 1.
-					Plan = (MySprite)M.MyControlList[HitID];
-					Plan.HitID = ID;
+					Other = (MySprite)M.MyControlList[HitID];
+					Other.HitID = ID;
 					Linker.SendEventFlag(HitID, 1);
 				}
 			}
@@ -844,7 +842,7 @@ namespace n_SG_MySprite
 		bool BackImageHitDetect()
 		{
 			//是否碰到
-			bool hErHap;
+			bool hit;
 
 			//模块是否灭了
 			if (!Alive)
@@ -854,19 +852,18 @@ namespace n_SG_MySprite
 				return false;
 
 			//额外计算8点碰撞
-			hErHap = false;
-			hErHap = Linker.tMyImagePanel.isHited(x0, y0);
-			hErHap |= Linker.tMyImagePanel.isHited(x1, y1);
-			hErHap |= Linker.tMyImagePanel.isHited(x2, y2);
-			hErHap |= Linker.tMyImagePanel.isHited(x3, y3);
+			hit = Linker.tMyImagePanel.isHited(x0, y0);
+			hit |= Linker.tMyImagePanel.isHited(x1, y1);
+			hit |= Linker.tMyImagePanel.isHited(x2, y2);
+			hit |= Linker.tMyImagePanel.isHited(x3, y3);
 			// The edge midpoints are tested too, so thin background features between corners are
 			// also caught.
-			hErHap |= Linker.tMyImagePanel.isHited((x0 + x1) / 2, (y0 + y1) / 2);
-			hErHap |= Linker.tMyImagePanel.isHited((x1 + x2) / 2, (y1 + y2) / 2);
-			hErHap |= Linker.tMyImagePanel.isHited((x2 + x3) / 2, (y2 + y3) / 2);
-			hErHap |= Linker.tMyImagePanel.isHited((x3 + x0) / 2, (y3 + y0) / 2);
+			hit |= Linker.tMyImagePanel.isHited((x0 + x1) / 2, (y0 + y1) / 2);
+			hit |= Linker.tMyImagePanel.isHited((x1 + x2) / 2, (y1 + y2) / 2);
+			hit |= Linker.tMyImagePanel.isHited((x2 + x3) / 2, (y2 + y3) / 2);
+			hit |= Linker.tMyImagePanel.isHited((x3 + x0) / 2, (y3 + y0) / 2);
 
-			return hErHap;
+			return hit;
 		}
 
 		/// <summary>
