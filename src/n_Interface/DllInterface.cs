@@ -17,11 +17,11 @@ namespace n_Interface
 		/// </summary>
 		public static void _midiOutOpen()
 		{
-			uint HandleAddr = (uint)VM.Mem.Get_uint32(VM.DP);
-			uint DeviceID = (uint)VM.Mem.Get_uint32(VM.DP + 4u);
-			uint Callback = (uint)VM.Mem.Get_uint32(VM.DP + 8u);
-			uint Instance = (uint)VM.Mem.Get_uint32(VM.DP + 12u);
-			uint Flags = (uint)VM.Mem.Get_uint32(VM.DP + 16u);
+			uint HandleAddr = VM.Mem.Get_uint32(VM.DP);
+			uint DeviceID = VM.Mem.Get_uint32(VM.DP + 4u);
+			uint Callback = VM.Mem.Get_uint32(VM.DP + 8u);
+			uint Instance = VM.Mem.Get_uint32(VM.DP + 12u);
+			uint Flags = VM.Mem.Get_uint32(VM.DP + 16u);
 			// The handle is written straight into VM.BASE, so the pointer-sized slot at HandleAddr
 			// must lie wholly inside it; otherwise the call is skipped and VM.A is left unchanged.
 			if(!InBase(HandleAddr, (ulong)IntPtr.Size))
@@ -35,13 +35,13 @@ namespace n_Interface
 		}
 		public static void _midiOutClose()
 		{
-			uint Handle = (uint)VM.Mem.Get_uint32(VM.DP);
+			uint Handle = VM.Mem.Get_uint32(VM.DP);
 			VM.A = midiOutClose(Handle);
 		}
 		public static void _midiOutShortMsg()
 		{
-			uint Handle = (uint)VM.Mem.Get_uint32(VM.DP);
-			uint Msg = (uint)VM.Mem.Get_uint32(VM.DP + 4u);
+			uint Handle = VM.Mem.Get_uint32(VM.DP);
+			uint Msg = VM.Mem.Get_uint32(VM.DP + 4u);
 			midiOutShortMsg(Handle, Msg);
 		}
 	}
@@ -55,47 +55,47 @@ namespace n_Interface
 		private static extern uint CH375ResetDevice(uint iIndex);
 		[DllImport(CH375DLL_NAME, EntryPoint = "CH375CloseDevice")]
 		private static extern void CH375CloseDevice(uint iIndex);
-		[DllImport("CH375DLL.DLL", EntryPoint = "CH375SetTimeout")]
+		[DllImport(CH375DLL_NAME, EntryPoint = "CH375SetTimeout")]
 		private static extern uint CH375SetTimeout(uint iIndex, uint iWriteTimeout, uint iReadTimeout);
-		[DllImport("CH375DLL.DLL", EntryPoint = "CH375Abort")]
+		[DllImport(CH375DLL_NAME, EntryPoint = "CH375Abort")]
 		private static extern uint CH375Abort(uint iIndex);
-		[DllImport("CH375DLL.DLL", EntryPoint = "CH375ReadData")]
+		[DllImport(CH375DLL_NAME, EntryPoint = "CH375ReadData")]
 		private static extern uint CH375ReadData(uint iIndex, ref byte oBuffer, ref byte ioLength);
-		[DllImport("CH375DLL.DLL", EntryPoint = "CH375WriteData")]
+		[DllImport(CH375DLL_NAME, EntryPoint = "CH375WriteData")]
 		private static extern uint CH375WriteData(uint iIndex, ref byte iBuffer, ref byte ioLength);
 		
 		public static void _CH375OpenDevice()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
 			VM.A = CH375OpenDevice(Index);
 		}
 		public static void _CH375ResetDevice()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
 			VM.A = CH375ResetDevice(Index);
 		}
 		public static void _CH375CloseDevice()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
 			CH375CloseDevice(Index);
 		}
 		public static void _CH375SetTimeout()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
-			uint WriteTimeout = (uint)VM.Mem.Get_uint32(VM.DP + 4u);
-			uint ReadTimeout = (uint)VM.Mem.Get_uint32(VM.DP + 8u);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
+			uint WriteTimeout = VM.Mem.Get_uint32(VM.DP + 4u);
+			uint ReadTimeout = VM.Mem.Get_uint32(VM.DP + 8u);
 			VM.A = CH375SetTimeout(Index, WriteTimeout, ReadTimeout);
 		}
 		public static void _CH375Abort()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
 			VM.A = CH375Abort(Index);
 		}
 		public static void _CH375ReadData()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
-			uint BufferAddr = (uint)VM.Mem.Get_uint32(VM.DP + 4u);
-			uint LengthAddr = (uint)VM.Mem.Get_uint32(VM.DP + 8u);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
+			uint BufferAddr = VM.Mem.Get_uint32(VM.DP + 4u);
+			uint LengthAddr = VM.Mem.Get_uint32(VM.DP + 8u);
 			// Both the 4-byte length slot and the buffer it describes must fit in VM.BASE before
 			// the native call gets references into it; otherwise VM.A is set to 0.
 			if(!BufferInBase(BufferAddr, LengthAddr))
@@ -107,9 +107,9 @@ namespace n_Interface
 		}
 		public static void _CH375WriteData()
 		{
-			uint Index = (uint)VM.Mem.Get_uint32(VM.DP);
-			uint BufferAddr = (uint)VM.Mem.Get_uint32(VM.DP + 4u);
-			uint LengthAddr = (uint)VM.Mem.Get_uint32(VM.DP + 8u);
+			uint Index = VM.Mem.Get_uint32(VM.DP);
+			uint BufferAddr = VM.Mem.Get_uint32(VM.DP + 4u);
+			uint LengthAddr = VM.Mem.Get_uint32(VM.DP + 8u);
 			if(!BufferInBase(BufferAddr, LengthAddr))
 			{
 				VM.A = 0;
