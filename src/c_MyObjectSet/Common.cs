@@ -19,42 +19,41 @@ namespace c_MyObjectSet
 		public static Font GetFontFromString(string Font)
 		{
 			string[] s = Font.Split(',');
-			string tfn = s[0].Trim(' ');
+			string name = s[0].Trim(' ');
 			// The size is parsed before the length check, so a string without a comma throws
 			// instead of returning null.
-			float ts = float.Parse(s[1].Trim(' '), CultureInfo.InvariantCulture);
+			float size = float.Parse(s[1].Trim(' '), CultureInfo.InvariantCulture);
 			
 			if(s.Length > 3)
 				return null;
 			
-			FontStyle tfs = FontStyle.Regular;
+			FontStyle style = FontStyle.Regular;
 			if(s.Length == 3)
 			{
-				string ts1 = s[2].Trim(' ');
+				string flags = s[2].Trim(' ');
 				// Flag letters are case-sensitive and may appear in any order.
-				if(ts1.IndexOf("B") != -1)
+				if(flags.IndexOf("B") != -1)
 				{
-					tfs = FontStyle.Bold;
+					style = FontStyle.Bold;
 				}
 				
-				if(ts1.IndexOf("I") != -1)
+				if(flags.IndexOf("I") != -1)
 				{
-					tfs |= FontStyle.Italic;
+					style |= FontStyle.Italic;
 				}
 				
-				if(ts1.IndexOf("U") != -1)
+				if(flags.IndexOf("U") != -1)
 				{
-					tfs |= FontStyle.Underline;
+					style |= FontStyle.Underline;
 				}
 				
-				if(ts1.IndexOf("S") != -1)
+				if(flags.IndexOf("S") != -1)
 				{
-					tfs |= FontStyle.Strikeout;
+					style |= FontStyle.Strikeout;
 				}
 			}
 
-			Font tf = new Font(tfn,ts,tfs);
-			return tf;
+			return new Font(name,size,style);
 		}
 		
 		/// <summary>

@@ -255,7 +255,7 @@ namespace n_IO
 				}
 				// Four little-endian bytes after the 170 marker; for example 0x10, 0x27, 0, 0
 				// gives 10000.
-				long r = (long)(a1 + a2 * 0x100 + a3 * 0x100 * 0x100 + a4 * 0x100 * 0x100 * 0x100);
+				long r = a1 + a2 * 0x100 + a3 * 0x100 * 0x100 + a4 * 0x100 * 0x100 * 0x100;
 				const long B32 = 4294967296;
 				// Reinterprets the unsigned 32-bit value as signed, so 0xFFFFFFFF becomes -1.
 				if(r >= B32/2)

@@ -209,8 +209,7 @@ namespace n_SG_MyBitmapBox
         }
         protected override int ExRead(int Addr)
         {
-            int addr = Addr;
-            switch(addr){
+            switch(Addr){
                 case v_MapValue:return DL_MapValue;
             }
             VCodeReadError(Addr);

@@ -112,8 +112,7 @@ namespace n_SG_MyCheckBox
         }
         protected override int ExRead(int Addr)
         {
-            int addr = Addr;
-            switch (addr)
+            switch (Addr)
             {
                 case v_Checked: return GetInt(Checked);
             }
@@ -122,8 +121,7 @@ namespace n_SG_MyCheckBox
         }
         protected override void ExWrite(int Addr, int Data)
         {
-            int addr = Addr;
-            switch (addr)
+            switch (Addr)
             {
                 case v_Checked: Checked = GetBool(Data); return;
             }

@@ -45,7 +45,7 @@ namespace n_SG_MySound
 		/// </summary>
 		public override void Decode(int Command, byte[] Buffer)
 		{
-			int v_Loop;
+			int Slot;
 			int Time;
 
 			if (Command == 0)
@@ -55,11 +55,11 @@ namespace n_SG_MySound
 			{
 				// Byte 4 of the buffer selects the file slot. Only indexes below FileList.Length
 				// are used.
-				v_Loop = Buffer[4];
+				Slot = Buffer[4];
 				Time = Buffer[5];
-				if (v_Loop < FileList.Length)
+				if (Slot < FileList.Length)
 				{
-					string FullPath = CommonData.GetFullPath(FileList[v_Loop]);
+					string FullPath = CommonData.GetFullPath(FileList[Slot]);
 					// A file whose full path cannot be resolved is silently not played.
 					if (FullPath != null)
 					{

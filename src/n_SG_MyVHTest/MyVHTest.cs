@@ -130,7 +130,6 @@ namespace n_SG_MyVHTest{
 		public override void Decode(int Command, byte[] Buffer)
 		{
 			string tstr;
-			int tvalue;
 			int cnumber;
 			Font tfont;
 			
@@ -141,8 +140,7 @@ namespace n_SG_MyVHTest{
 			}
 			if(Command == CMD_SendData)
 			{
-				tvalue = SwitchData(Buffer,4);
-				SendBuffer[0] = (byte)tvalue;
+				SendBuffer[0] = (byte)SwitchData(Buffer,4);
 				if(p != null && p.IsOpen)
 				{
 					p.Write(SendBuffer,0,1);
@@ -150,8 +148,7 @@ namespace n_SG_MyVHTest{
 			}
 			if(Command == CMD_SetBaud)
 			{
-				tvalue = SwitchData(Buffer,4);
-				Baud = tvalue;
+				Baud = SwitchData(Buffer,4);
 				if(p != null)
 				{
 					p.BaudRate = Baud;
@@ -187,8 +184,7 @@ namespace n_SG_MyVHTest{
 			
 			if(Command == CMD_SetN)
 			{
-				tvalue = SwitchData(Buffer,4);
-				N = tvalue;
+				N = SwitchData(Buffer,4);
 			}
 			
 			if(Command == 162)

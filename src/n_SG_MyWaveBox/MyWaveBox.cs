@@ -237,17 +237,15 @@ namespace n_SG_MyWaveBox
 		{
 
 			string tstr;
-			Font tont;
-			
-			int tvalue;
+			Font tfont;
 
-			if(Command == 16 || Command == 17)
+			if(Command == SetText || Command == SetFont)
 			{
 				tstr = DecodeGBK(Buffer);
-				if(Command == 17)
+				if(Command == SetFont)
 				{
-					tont = Common.GetFontFromString(tstr);
-					FontSize = (int)tont.Size;
+					tfont = Common.GetFontFromString(tstr);
+					FontSize = (int)tfont.Size;
 				}
 			}
 			else
@@ -269,11 +267,9 @@ namespace n_SG_MyWaveBox
 				
 				if(Command == CMD_AddValue)
 				{
-					tvalue = SwitchData(Buffer,4);
-					
 					// Writes at the channel's ring position and wraps at 1000, overwriting the
 					// oldest value.
-					DataBuffer[CurrentChannel][Number[CurrentChannel]] = tvalue;
+					DataBuffer[CurrentChannel][Number[CurrentChannel]] = SwitchData(Buffer,4);
 					Number[CurrentChannel]++;Number[CurrentChannel] %= MaxLength;
 					NeedRefresh = true;
 				}

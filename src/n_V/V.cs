@@ -33,25 +33,25 @@ namespace n_V
 				SerialSetBox=new SerialSetForm();
 				NumberInputBox=new NumberInputForm();
 				
-				string a=null;
+				string path=null;
 				// The arguments are joined with spaces and trimmed, so a file path split at its
 				// spaces is rebuilt as one path. With no arguments the form gets null and loads no
 				// program.
 				if(args!=null)
 				if(args.Length>0)
 				{
-				     string b="";
+				     string joined="";
 				     for(int i=0;i<args.Length;i++)
 				     {
-				      b+=" "+args[i];
+				      joined+=" "+args[i];
 				     }
-				     a=b.Trim(' ');
+				     path=joined.Trim(' ');
 				}
 					try
 					{
 						 // VMBox is assigned before Run starts, so other code can reach the form
 						 // while it is open.
-						 Application.Run(VMBox=new VMForm(a));
+						 Application.Run(VMBox=new VMForm(path));
 					}
 					catch(Exception e)
 					{

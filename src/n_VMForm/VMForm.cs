@@ -233,7 +233,7 @@ namespace n_VMForm
 		    {
 		  	try
 		  		{
-		  	        uint r=VM.运行();
+		  	        VM.运行();
 		  		}
 		  		catch (Exception e)
 		  		{
@@ -315,7 +315,7 @@ namespace n_VMForm
 		    {
 		  	try
 		  		{
-		  	        uint r=VM.运行();
+		  	        VM.运行();
 		  		}
 		  		catch (Exception ex)
 		  		{

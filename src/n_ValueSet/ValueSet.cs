@@ -23,7 +23,7 @@ namespace n_ValueSet
 			if(s == null)
 				return;
 				
-			string[] s1 = s.Split('*');
+			string[] Parts = s.Split('*');
 
 			i = 0;
 			
@@ -31,33 +31,32 @@ namespace n_ValueSet
 			ValueList = null;
 			FileList = null;
 			
-			if(s1[0].StartsWith("E=") == true)
+			if(Parts[0].StartsWith("E=") == true)
 			{
 				i++;
-				string s2 = s1[0].Remove(0,2);//去掉前面E=
-				s2 = s2.Trim(',');
-				string[] s2s = s2.Split(',');
-				ValueList = new string[s2s.Length][];
-				for(j = 0;j < s2s.Length;j++)
+				string Settings = Parts[0].Remove(0,2);//去掉前面E=
+				Settings = Settings.Trim(',');
+				string[] Entries = Settings.Split(',');
+				ValueList = new string[Entries.Length][];
+				for(j = 0;j < Entries.Length;j++)
 				{
 					// Empty entries leave a null slot, which GetValue skips.
-					if(s2s[j] == "")
+					if(Entries[j] == "")
 						continue;
 						
-					string[] s3 = s2s[j].Split(':');
-					ValueList[j] = s3;
+					ValueList[j] = Entries[j].Split(':');
 				}
 			}
 			
-			n = s1.Length - i;
+			n = Parts.Length - i;
 		
-			string[] ts = new string[n];
+			string[] Files = new string[n];
 			k = 0;
-			for(j = i;j < s1.Length;j++)
+			for(j = i;j < Parts.Length;j++)
 			{
-				if(s1[j] != "")
+				if(Parts[j] != "")
 				{
-					ts[k] = s1[j];
+					Files[k] = Parts[j];
 					k++;
 				}
 			}
@@ -66,7 +65,7 @@ namespace n_ValueSet
 			 
 			
 			for(j = 0;j < FileList.Length;j++)
-				FileList[j] = ts[j];
+				FileList[j] = Files[j];
 	
 		}
 
